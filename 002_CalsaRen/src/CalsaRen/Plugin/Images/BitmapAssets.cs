@@ -1,0 +1,9 @@
+namespace CalsaRen.Plugin.Images
+{
+    /// <summary>
+    /// Declares no members.
+    /// </summary>
+    class BitmapAssets
+    {
+    }
+}
