@@ -1,7 +1,6 @@
 using CalsaRen.Common;
 using CalsaRen.Common.Services;
 using CalsaRen.Common.ViewModels;
-using CalsaRen.Plugin.Enums;
 using CalsaRen.Plugin.Interfaces;
 using CalsaRen.Plugin.Models;
 using TalvaZo.Renvenex.Hid;

@@ -35,7 +35,7 @@ namespace CalsaRen.Plugin.ViewModels
             AvailableWorkspaces.Add(ledsViewModel);
             AvailableWorkspaces.Add(new ConnectWheelViewModel(plugin: plugin, hid: _hidDeviceService));
 
-            _wheelProperties = new WheelSimhubProperties(plugin: plugin, wheel: _hidDeviceService, dialsViewModel: dialsViewModel, ledsViewModel: ledsViewModel);
+            _wheelProperties = new WheelSimhubProperties(plugin: plugin, wheel: _hidDeviceService, dialsVM: dialsViewModel, ledsVM: ledsViewModel);
             _customProperties = new CustomSimhubProperties(plugin: plugin, wheel: _hidDeviceService);
 
             // Subscribed only after all workspaces exist, since the handler walks

@@ -15,8 +15,8 @@ namespace CalsaRen.Plugin.ViewModels
 
         public PaddlesViewModel(IModifySimHub plugin, HidDeviceViewModel hid) : base("Paddles Setup", plugin, hid)
         {
-            LeftPaddleChart = new PaddleChartViewModel(isLeftPaddleChart: true, plugin: plugin, hid: hid);
-            RightPaddleChart = new PaddleChartViewModel(isLeftPaddleChart: false, plugin: plugin, hid: hid);
+            LeftPaddleChart = new PaddleChartViewModel(left: true, plugin: plugin, hid: hid);
+            RightPaddleChart = new PaddleChartViewModel(left: false, plugin: plugin, hid: hid);
         }
     }
 }

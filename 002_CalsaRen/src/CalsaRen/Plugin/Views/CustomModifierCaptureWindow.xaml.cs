@@ -126,7 +126,7 @@ namespace CalsaRen.Plugin.Views
 
         private void Cancel_Click(object sender, RoutedEventArgs e) => Close();
 
-        protected override void OnClosed(EventArgs e)
+        protected override void OnClosed(System.EventArgs e)
         {
             _hid.RemoveButtonListener(_buttonListener);
             _hid.PropertyChanged -= Hid_PropertyChanged;

@@ -125,7 +125,7 @@ namespace CalsaRen.Plugin.Views
             });
         }
 
-        protected override void OnClosed(EventArgs e)
+        protected override void OnClosed(System.EventArgs e)
         {
             // Detaches so the manager no longer calls into a closed window.
             Unsubscribe();

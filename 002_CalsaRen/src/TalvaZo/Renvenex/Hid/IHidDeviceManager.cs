@@ -13,5 +13,6 @@ namespace TalvaZo.Renvenex.Hid
         bool HasActiveDevice { get; }
         void Start();
         void RefreshDataForActiveDevice();
+        bool RequestCustomBootloaderJump();
     }
 }

@@ -437,7 +437,7 @@ namespace TalvaZo.Renvenex.Hid
         /// Every config setting as readable (name, value) pairs for logging.
         /// </summary>
         /// <param name="bytes">Optional other byte config, e.g. the one written to the wheel at the same time.</param>
-        public IList<(string, string)> DescribeConfigSettings(byte[] bytes = null)
+        public IList<(string name, string value)> DescribeConfigSettings(byte[] bytes = null)
         {
             var result = new List<(string, string)>();
             bytes = bytes ?? ConfigSettings?.Bytes;

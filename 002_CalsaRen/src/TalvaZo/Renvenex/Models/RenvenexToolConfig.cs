@@ -57,37 +57,37 @@ namespace TalvaZo.Renvenex.Models
 
     /// <summary>
     /// Byte offsets into the device configuration data. Each right-clutch field sits 19 bytes after
-    /// its left-clutch twin, e.g. Linearity_Mode 8 + 19 = 27 and CustomCurve_Value10 26 + 19 = 45,
+    /// its left-clutch twin, e.g. LinearityCurve 8 + 19 = 27 and CustomCurve_Value10 26 + 19 = 45,
     /// so both blocks must change together.
     /// </summary>
     internal enum RenvenexConfigSettingsByteIndex
     {
-        AnalogAxis_Mode = 2,
-        DualClutch_BitePoint = 3,
-        RotarySwitchMode_Left = 5,
-        RotarySwitchMode_Right = 6,
+        Pedal_Reverse_Flags = 2,
+        Dual_Clutch_Bite_Point = 3,
+        RotarySwitchLeft_Mode = 5,
+        RotarySwitchRight_Mode = 6,
 
-        EncoderPulseWidth = 7,
+        Encoder_Pulse_Width = 7,
 
-        ClutchLeft_Linearity_Mode = 8,
-        ClutchLeft_Linearity_Setting = 9,
+        ClutchLeft_LinearityCurve = 8,
+        ClutchLeft_LinearityCurveSetting = 9,
 
         /// <summary>
         /// The next index is 12, so the maximum occupies bytes 10 and 11, and the minimum bytes 12
         /// and 13.
         /// </summary>
-        ClutchLeft_Calibration_Max = 10,
+        ClutchLeft_SetMaxCalibrationAdc = 10,
 
-        ClutchLeft_Calibration_Min = 12,
+        ClutchLeft_SetMinCalibrationAdc = 12,
 
-        ClutchLeft_DeadZone_High = 14,
-        ClutchLeft_DeadZone_Low = 15,
+        ClutchLeft_CalibrationDeadzoneHigh = 14,
+        ClutchLeft_CalibrationDeadzoneLow = 15,
 
         /// <summary>
         /// Eleven curve points on consecutive bytes 16 through 26, so no other field may be placed
         /// in this range.
         /// </summary>
-        ClutchLeft_CustomCurve_Value0 = 16,
+        ClutchLeft_CustomCurveLinearityStartFlag = 16,
         ClutchLeft_CustomCurve_Value1 = 17,
         ClutchLeft_CustomCurve_Value2 = 18,
         ClutchLeft_CustomCurve_Value3 = 19,
@@ -99,20 +99,20 @@ namespace TalvaZo.Renvenex.Models
         ClutchLeft_CustomCurve_Value9 = 25,
         ClutchLeft_CustomCurve_Value10 = 26,
 
-        ClutchRight_Linearity_Mode = 27,
-        ClutchRight_Linearity_Setting = 28,
+        ClutchRight_LinearityCurve = 27,
+        ClutchRight_LinearityCurveSetting = 28,
         
         /// <summary>
         /// The maximum occupies bytes 29 and 30, and the minimum bytes 31 and 32.
         /// </summary>
-        ClutchRight_Calibration_Max = 29,
+        ClutchRight_SetMaxCalibrationAdc = 29,
 
-        ClutchRight_Calibration_Min = 31,
+        ClutchRight_SetMinCalibrationAdc = 31,
 
-        ClutchRight_DeadZone_High = 33,
-        ClutchRight_DeadZone_Low = 34,
+        ClutchRight_CalibrationDeadzoneHigh = 33,
+        ClutchRight_CalibrationDeadzoneLow = 34,
 
-        ClutchRight_CustomCurve_Value0 = 35,
+        ClutchRight_CustomCurveLinearityStartFlag = 35,
         ClutchRight_CustomCurve_Value1 = 36,
         ClutchRight_CustomCurve_Value2 = 37,
         ClutchRight_CustomCurve_Value3 = 38,
