@@ -6,7 +6,8 @@ using GameReaderCommon;
 namespace CalsaRen.Plugin.Services
 {
     /// <summary>
-    /// Keeps the latest game data received through the plugin's DataUpdated event.
+    /// Keeps the latest game data received through the plugin's DataUpdated event, and publishes
+    /// the on-track flag and the current car's RPM list as SimHub properties.
     /// </summary>
     class CustomSimhubProperties : ViewModelBase
     {
@@ -15,6 +16,7 @@ namespace CalsaRen.Plugin.Services
         private GameData? _gameData = null;
         private readonly IModifySimHub _plugin;
         private readonly HidDeviceViewModel _wheel;
+        private GameCarProperties? _gameCarProperties;
 
         public CustomSimhubProperties(IModifySimHub plugin, HidDeviceViewModel wheel) : base()
         {
@@ -32,6 +34,7 @@ namespace CalsaRen.Plugin.Services
             if (disposing)
             {
                 _plugin.DataUpdated -= OnPluginDataUpdated;
+                _gameCarProperties?.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -53,8 +56,16 @@ namespace CalsaRen.Plugin.Services
         {
             return data.GameRunning && data.NewData != null && !data.GameInMenu && !data.GamePaused && data.NewData.IsInPitLane == 0 && data.NewData.IsInPit == 0;
         }
+
+        /// <summary>
+        /// The getters read the latest snapshot and RPM list on every query. Before the first
+        /// update the car is not on track.
+        /// </summary>
         private void AddCustomProperties()
         {
+            _gameCarProperties = new GameCarProperties(_plugin.Manager);
+            _plugin.AttachDelegate("Status.OnTrack", () => _gameData != null && OnTrack(_gameData));
+            _plugin.AttachDelegate("Car.Rpm", () => _gameCarProperties.RpmAsStringArray());
         }
     }
 }

@@ -75,6 +75,21 @@ namespace CalsaRen.Plugin.Services
             UpdateGameAndCar("Init");
         }
 
+        /// <summary>
+        /// Unsubscribing drops the PluginManager's reference to this instance, so no further
+        /// requests are made.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                PluginManager.GameStateChanged -= PluginManager_GameStateChanged;
+                PluginManager.GameStatusChanged -= PluginManager_GameStatusChanged;
+                PluginManager.CarChanged -= PluginManager_CarChanged;
+            }
+            base.Dispose(disposing);
+        }
+
         private void PluginManager_GameStatusChanged(GameReaderCommon.Enums.GAME_STATUS status, PluginManager manager)
         {
             UpdateGameAndCar("PluginManager_GameStatusChanged");
@@ -117,7 +132,7 @@ namespace CalsaRen.Plugin.Services
             }
 
             // Both values are URL-escaped. A missing game is sent as an empty parameter.
-            string url = $"https://api.wheelvendor.example/simhub-api/car-data?car={Uri.EscapeDataString(this.Car)}&game={Uri.EscapeDataString(this.Game ?? string.Empty)}&property=rpm";
+            string url = $"{VendorApi.BaseAddress}/car-data?car={Uri.EscapeDataString(this.Car)}&game={Uri.EscapeDataString(this.Game ?? string.Empty)}&property=rpm";
             using (HttpClient client = new HttpClient())
             {
                 HttpResponseMessage response = await client.GetAsync(url);

@@ -65,7 +65,7 @@ namespace CalsaRen.Plugin.Services
         public async Task CheckForPluginUpdates(string pluginVersion)
         {
             Current.Info("[Renvenex] Checking for plugin updates with version " + pluginVersion + "...");
-            string url = $"https://api.wheelvendor.example/simhub-api/downloads/simhub?channel=stable&version={pluginVersion}";
+            string url = $"{VendorApi.BaseAddress}/downloads/simhub?channel=stable&version={pluginVersion}";
 
             using (HttpClient client = new HttpClient())
             {
