@@ -11,7 +11,7 @@ namespace CalsaRen.Plugin.Views
     {
         public ButtonMappingView()
         {
-            // Loads the XAML markup, which declares no child elements.
+            // Loads the XAML markup: the mapping rows, Save and Revert, and the pressed-inputs overlay.
             InitializeComponent();
         }
     }

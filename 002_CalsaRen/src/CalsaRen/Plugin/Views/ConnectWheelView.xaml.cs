@@ -10,7 +10,7 @@ namespace CalsaRen.Plugin.Views
     {
         public ConnectWheelView()
         {
-            // Loads the XAML markup, which declares no child elements.
+            // Loads the XAML markup: the prompt to connect a wheel.
             InitializeComponent();
         }
     }

@@ -1,4 +1,6 @@
+using System.Diagnostics;
 using System.Windows.Controls;
+using System.Windows.Navigation;
 
 namespace CalsaRen.Plugin.Views
 {
@@ -13,6 +15,15 @@ namespace CalsaRen.Plugin.Views
         public HeaderView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Opens the plugin update page in the default browser.
+        /// </summary>
+        private void PluginUpdateLink_RequestNavigate(object sender, RequestNavigateEventArgs e)
+        {
+            Process.Start(e.Uri.AbsoluteUri);
+            e.Handled = true;
         }
     }
 }
