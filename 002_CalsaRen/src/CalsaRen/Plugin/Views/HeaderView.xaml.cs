@@ -10,7 +10,7 @@ namespace CalsaRen.Plugin.Views
     public partial class HeaderView : UserControl
     {
         /// <summary>
-        /// No behaviour beyond loading the XAML-defined content.
+        /// Loads the XAML-defined content; the update link opens through the handler below.
         /// </summary>
         public HeaderView()
         {
