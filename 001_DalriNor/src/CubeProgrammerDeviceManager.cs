@@ -50,7 +50,7 @@ namespace DalriNor
                         {
                             UsbIndex = device.UsbIndex,
                             SerialNumber = device.SerialNumber,
-                            Version = device.DfuVersion
+                            DfuVersion = device.DfuVersion
                         }
                     ) ;
                 }
@@ -248,7 +248,7 @@ namespace DalriNor
                 {
                     type = "progress",
                     percent = (int)percent,
-                    currentProgress = currentProgress,
+                    current = currentProgress,
                     total = total
                 });
             }

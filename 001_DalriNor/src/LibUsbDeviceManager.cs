@@ -5,7 +5,6 @@ using LibUsbDotNet.Main;
 using LibUsbDotNet;
 
 using Newtonsoft.Json;
-using LibUsbDotNet.DeviceNotify;
 
 namespace DalriNor
 {

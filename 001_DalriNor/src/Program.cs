@@ -2,9 +2,6 @@ using System;
 using System.IO.Pipes;
 using System.IO;
 using Newtonsoft.Json;
-using LibUsbDotNet;
-using LibUsbDotNet.DeviceNotify.Info;
-using LibUsbDotNet.DeviceNotify;
 using System.Threading;
 
 namespace DalriNor
@@ -49,7 +46,7 @@ namespace DalriNor
                                         string filePath = args2[2];
                                         string result = cubeProgrammerDeviceManager.UpdateFirmware(usbIndex, filePath, writer);
                                         Console.WriteLine("UpdateFirmware returned " + result);
-                                        writer.WriteLine(JsonConvert.SerializeObject(new { type = "done", detail = result }));
+                                        writer.WriteLine(JsonConvert.SerializeObject(new { type = "done", result = result }));
                                     }
                                     else
                                     {
