@@ -705,6 +705,12 @@ namespace TalvaZo.Renvenex.Hid
         HidDevice GetDevice(RenvenexHidDevice device) =>
             deviceList.GetHidDeviceOrNull(device.VendorId, device.ProductId, serialNumber: device.SerialNumber);
 
+        /// <summary>
+        /// The HidSharp device behind the active device, for reading its input reports; null when
+        /// there is none.
+        /// </summary>
+        public HidDevice GetActiveHidDevice() => ActiveDevice == null ? null : GetDevice(ActiveDevice);
+
         public event PropertyChangedEventHandler PropertyChanged;
         private void NotifyPropertyChanged([CallerMemberName] string propertyName = "")
         {
