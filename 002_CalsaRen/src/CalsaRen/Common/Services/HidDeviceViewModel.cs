@@ -213,9 +213,8 @@ namespace CalsaRen.Common.Services
         }
 
         /// <summary>
-        /// Decodes input reports (byte 0 the report id) of a device with the given report
-        /// descriptor: buttons call the listeners and set the dial positions, the first two axes set
-        /// the live analog values. Presses are tracked per output id across calls.
+        /// Decodes input reports (byte 0 the report id) by the device's report descriptor: buttons
+        /// call the listeners and set dial positions, the first two axes set the live analog values.
         /// </summary>
         internal void ProcessInputReports(RenvenexHidDevice device, ReportDescriptor descriptor, IEnumerable<byte[]> reports)
         {
