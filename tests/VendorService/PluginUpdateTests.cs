@@ -21,7 +21,8 @@ namespace Program.Tests.VendorService
             var header = new HeaderViewModel(new SimHubPluginDouble(), null);
             var service = header.PluginUpdateService;
 
-            Assert.True(await VendorServiceFixture.WaitUntil(service, () => service.PluginUpdateAvailable));
+            // The message is set last, so the link is in place once it arrives.
+            Assert.True(await VendorServiceFixture.WaitUntil(service, () => service.PluginUpdateAvailable && service.PluginUpdateMessage != "----"));
             Assert.Equal("https://www.wheelvendor.example/simhub/releases/1.2.0", service.PluginUpdateURL);
             Assert.StartsWith("Version 1.2.0 is available", service.PluginUpdateMessage);
         }
