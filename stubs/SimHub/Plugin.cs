@@ -63,7 +63,7 @@ namespace SimHub.Plugins
         /// <summary>
         /// Settings live as JSON files in PluginsData/Common under the host's current folder.
         /// </summary>
-        public static string SettingsPath(IPlugin plugin, string settingsName) =>
+        private static string SettingsPath(IPlugin plugin, string settingsName) =>
             Path.Combine("PluginsData", "Common", plugin.GetType().Name + "." + settingsName + ".json");
 
         public static T ReadCommonSettings<T>(this IPlugin plugin, string settingsName, Func<T> defaultValue)

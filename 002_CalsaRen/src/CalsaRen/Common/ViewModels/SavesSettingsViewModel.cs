@@ -17,16 +17,11 @@ namespace CalsaRen.Common.ViewModels
 
         public T Entity { get; }
 
-        public void SaveSettings()
-        {
-            Plugin.SaveSettings(typeof(T).Name, Entity);
-        }
-
         protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
-                SaveSettings();
+                Plugin.SaveSettings(typeof(T).Name, Entity);
             }
             base.Dispose(disposing);
         }
