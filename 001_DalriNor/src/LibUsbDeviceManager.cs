@@ -26,6 +26,7 @@ namespace DalriNor
                 Console.WriteLine("Device not found.");
                 return "{ \"status\": \"error\", \"error\": \"Device not found\" }";
             }
+            myUsbDevice.Close();
             return "{ \"status\": \"success\" }";
         }
 

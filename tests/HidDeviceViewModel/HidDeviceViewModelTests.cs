@@ -109,6 +109,7 @@ namespace Program.Tests.HidDeviceViewModelTests
             Row(RenvenexButtonMappingsByteIndex.SW11).Value = 3;
             Assert.NotEmpty(vm.ErrorMessage);
             Assert.False(vm.CanSaveMapping);
+            Assert.False(vm.CommitButtonMappingCommand.CanExecute(null));
 
             // Output 0 (not in use) is sent by no other input.
             Row(RenvenexButtonMappingsByteIndex.SW11).Value = 0;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TalvaZo.Renvenex.Models;
 using Xunit;
 using Mode = TalvaZo.Renvenex.Models.RenvenexRotarySwitchModifierMode;
@@ -120,6 +121,18 @@ namespace Program.Tests.Models
 
             Assert.Equal((7, 0), (bytes[2], bytes[8]));
             Assert.Empty(raised);
+        }
+
+        [Fact]
+        public void NewBytesAnnounceEveryDecodedProperty()
+        {
+            var s = Settings(Report());
+            var raised = new HashSet<string>();
+            s.PropertyChanged += (o, e) => raised.Add(e.PropertyName);
+
+            s.Bytes = Report((8, 3));
+
+            Assert.Equal(typeof(RenvenexConfigSettings).GetProperties().Select(p => p.Name).OrderBy(n => n), raised.OrderBy(n => n));
         }
 
         [Fact]

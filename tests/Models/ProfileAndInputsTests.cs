@@ -77,7 +77,8 @@ namespace Program.Tests.Models
                 var inputs = RenvenexModifierInputs.GetEncoderInputs(mode).Value;
                 Assert.Equal(mode, RenvenexModifierInputs.FindEncoderMode(inputs.DecreaseInputId, inputs.IncreaseInputId));
             }
-            Assert.Null(RenvenexModifierInputs.FindEncoderMode(14, 15));
+            Assert.Equal(Mode.Shift_Encoder_2, RenvenexModifierInputs.FindEncoderMode(14, 15));
+            Assert.Null(RenvenexModifierInputs.FindEncoderMode(15, 14));
             Assert.Null(RenvenexModifierInputs.GetEncoderInputs(Mode.Shift_Button_Pair_1));
         }
 

@@ -1,3 +1,7 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using CalsaRen.Common.Services;
 using CalsaRen.Plugin.Services;
@@ -27,6 +31,44 @@ namespace Program.Tests.VendorService
 
                 Assert.True(await VendorServiceFixture.WaitUntil(properties, () => properties.Rpm != null));
                 Assert.Equal(expected, properties.RpmAsStringArray());
+            }
+        }
+
+        [Fact]
+        public async Task UnreachableServiceIsLoggedAndKeepsThePreviousList()
+        {
+            var manager = new PluginManager();
+            manager.UpdateStatus(new GameData { GameName = "IRacing", NewData = new StatusDataBase { CarModel = "mx5 mx52016" } });
+            using (var properties = new GameCarProperties(manager))
+            {
+                Assert.True(await VendorServiceFixture.WaitUntil(properties, () => properties.Rpm?.Count > 0));
+                // A port that was just free: nothing listens there.
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                string closed = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                string served = Environment.GetEnvironmentVariable(VendorServiceFixture.Variable);
+                var log = new StringWriter();
+                TextWriter console = Console.Out;
+                Environment.SetEnvironmentVariable(VendorServiceFixture.Variable, closed);
+                Console.SetOut(log);
+                try
+                {
+                    manager.UpdateStatus(new GameData { GameName = "IRacing", NewData = new StatusDataBase { CarModel = "bmw_m4_gt3" } });
+                    // SimHub's log is the console here; the failure is logged instead of thrown.
+                    for (int i = 0; i < 100 && !log.ToString().Contains("Error fetching RPM data"); i++)
+                    {
+                        await Task.Delay(100);
+                    }
+                }
+                finally
+                {
+                    Console.SetOut(console);
+                    Environment.SetEnvironmentVariable(VendorServiceFixture.Variable, served);
+                }
+
+                Assert.Contains("Error fetching RPM data", log.ToString());
+                Assert.Equal("[6200,6500,6700,6900]", properties.RpmAsStringArray());
             }
         }
     }

@@ -9,6 +9,9 @@ namespace CalsaRen.Plugin
     /// </summary>
     internal partial class MainPage : UserControl
     {
+        // The window the Activated handler was attached to; by Unloaded the page may have left it.
+        private Window _window;
+
         public MainPage()
         {
             InitializeComponent();
@@ -23,10 +26,10 @@ namespace CalsaRen.Plugin
             if (Application.Current != null)
                 Application.Current.Activated += Application_Activated;
 
-            var win = Window.GetWindow(this);
+            _window = Window.GetWindow(this);
             // GetWindow is null while the page is not hosted in a window.
-            if (win != null)
-                win.Activated += Window_Activated;
+            if (_window != null)
+                _window.Activated += Window_Activated;
         }
 
         private void MainPage_Unloaded(object sender, RoutedEventArgs e)
@@ -34,9 +37,9 @@ namespace CalsaRen.Plugin
             if (Application.Current != null)
                 Application.Current.Activated -= Application_Activated;
 
-            var win = Window.GetWindow(this);
-            if (win != null)
-                win.Activated -= Window_Activated;
+            if (_window != null)
+                _window.Activated -= Window_Activated;
+            _window = null;
         }
 
         /// <summary>

@@ -19,6 +19,7 @@ namespace CalsaRen.Plugin.Services
         private string Car;
         private string Game;
         private PluginManager PluginManager;
+        private int latestRequest;
 
         private List<object>? _rpm;
         public List<object>? Rpm
@@ -120,10 +121,11 @@ namespace CalsaRen.Plugin.Services
         }
 
         /// <summary>
-        /// Overlapping calls can complete in any order, and the last response to arrive sets Rpm.
+        /// Overlapping calls can complete in any order; only the response to the latest call sets Rpm.
         /// </summary>
         private async void updateRPMProperty()
         {
+            int request = System.Threading.Interlocked.Increment(ref this.latestRequest);
             // With no car, no request is made and Rpm becomes an empty list rather than null.
             if (this.Car == null)
             {
@@ -135,17 +137,29 @@ namespace CalsaRen.Plugin.Services
             string url = $"{VendorApi.BaseAddress}/car-data?car={Uri.EscapeDataString(this.Car)}&game={Uri.EscapeDataString(this.Game ?? string.Empty)}&property=rpm";
             using (HttpClient client = new HttpClient())
             {
-                HttpResponseMessage response = await client.GetAsync(url);
+                try
+                {
+                    HttpResponseMessage response = await client.GetAsync(url);
 
-                if (response.IsSuccessStatusCode)
-                {
-                    string? responseBody = await response.Content.ReadAsStringAsync();
-                    this.Rpm = ParseRpmFromApiResponseBody(responseBody);
+                    if (response.IsSuccessStatusCode)
+                    {
+                        string? responseBody = await response.Content.ReadAsStringAsync();
+                        List<object> rpm = ParseRpmFromApiResponseBody(responseBody);
+                        if (request == this.latestRequest)
+                        {
+                            this.Rpm = rpm;
+                        }
+                    }
+                    else
+                    {
+                        // On a failed status code Rpm keeps its previous value.
+                        Current.Error($"[Renvenex] Error fetching RPM data: {response.StatusCode}");
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    // On a failed status code Rpm keeps its previous value.
-                    Current.Error($"[Renvenex] Error fetching RPM data: {response.StatusCode}");
+                    // An unreachable service or an unreadable answer also keeps the previous value.
+                    Current.Error($"[Renvenex] Error fetching RPM data: {ex.Message}");
                 }
             }
         }

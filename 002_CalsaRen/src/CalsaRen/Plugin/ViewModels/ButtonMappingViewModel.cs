@@ -140,7 +140,7 @@ namespace CalsaRen.Plugin.ViewModels
 
             CommitButtonMappingCommand = new RelayCommand<string>(
                 e => this.CommitMappingsToDevice(),
-                (s) => _tempButtonMappings.IsDirty);
+                (s) => this.CanSaveMapping);
 
             // Revert is always enabled; it reloads from the device and discards edits.
             ResetButtonMappingCommand = new RelayCommand<string>(

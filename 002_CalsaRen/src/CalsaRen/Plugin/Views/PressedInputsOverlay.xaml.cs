@@ -95,10 +95,11 @@ namespace CalsaRen.Plugin.Views
             }
             else
             {
-                // When listening stops, lines and rotary state are dropped and pending deselect
-                // timers are stopped, so none of them can add a line while hidden.
+                // When listening stops, lines, encoder counts and rotary state are dropped and
+                // pending deselect timers are stopped, so none of them can add a line while hidden.
                 Lines.Children.Clear();
                 _linesById.Clear();
+                _encoderSteps.Clear();
                 ResetRotaryState();
             }
         }
@@ -207,7 +208,7 @@ namespace CalsaRen.Plugin.Views
                 SetText(line, EncoderText(name, steps + 1, 0));
                 MoveToTop(line);
                 // Clearing the fade revives the line, and the count keeps growing; it only
-                // restarts once RemoveLine drops the line.
+                // restarts once RemoveLine drops the line or listening stops.
                 line.BeginAnimation(OpacityProperty, null);
                 line.Opacity = 1;
             }
@@ -217,6 +218,9 @@ namespace CalsaRen.Plugin.Views
                 // Math.Max keeps a release with no recorded step reading "turned" instead of a
                 // zero count.
                 SetText(line, EncoderText(name, Math.Max(steps, 1), durationMs));
+                // A release whose press line is gone gets a fresh line, shown here.
+                if (!Lines.Children.Contains(line))
+                    MoveToTop(line);
                 StartFade(line, key);
             }
 

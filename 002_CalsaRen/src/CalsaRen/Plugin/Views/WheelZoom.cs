@@ -120,8 +120,9 @@ namespace CalsaRen.Plugin.Views
 
         private static void Reset(Border border)
         {
-            // Only a MatrixTransform is reset; any other RenderTransform is left alone.
-            if (border.Child != null && border.Child.RenderTransform is MatrixTransform transform)
+            // Only a MatrixTransform that a zoom set is reset; any other RenderTransform, and the
+            // frozen identity an unzoomed element holds, is left alone.
+            if (border.Child != null && border.Child.RenderTransform is MatrixTransform transform && !transform.IsFrozen)
             {
                 transform.Matrix = Matrix.Identity;
             }

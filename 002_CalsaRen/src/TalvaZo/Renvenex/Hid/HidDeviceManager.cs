@@ -306,32 +306,43 @@ namespace TalvaZo.Renvenex.Hid
             if (e.PropertyName == nameof(RenvenexHidDevice.ConfigSettings) || e.PropertyName == nameof(RenvenexHidDevice.ButtonMappings))
             {
                 var hidDevice = (RenvenexHidDevice)sender;
-                if (_debounceTimers.TryGetValue(hidDevice, out var existingTimer))
+                // Edits come from the UI thread and timers end on timer threads, so the
+                // dictionary is only used under its own lock.
+                lock (_debounceTimers)
                 {
-                    existingTimer.Stop();
-                    existingTimer.Dispose();
-                }
-
-                // Fires once. A later edit replaces this timer rather than retriggering it.
-                var timer = new System.Timers.Timer(ConfigVerifyDelayMs) { AutoReset = false };
-                timer.Elapsed += (s, args) =>
-                {
-                    // Copied before writing, so verification compares against these bytes even if
-                    // the user edits again meanwhile.
-                    var expected = (hidDevice.ConfigSettings.Bytes?.Clone() as byte[]);
-                    var written = WriteToDevice(hidDevice);
-                    timer.Dispose();
-                    // Removed before verifying, so an entry seen by VerifyConfigSettings means a
-                    // newer edit.
-                    _debounceTimers.Remove(hidDevice);
-                    if (written)
+                    if (_debounceTimers.TryGetValue(hidDevice, out var existingTimer))
                     {
-                        VerifyConfigSettings(hidDevice, expected);
+                        existingTimer.Stop();
+                        existingTimer.Dispose();
                     }
-                };
 
-                _debounceTimers[hidDevice] = timer;
-                timer.Start();
+                    // Fires once. A later edit replaces this timer rather than retriggering it.
+                    var timer = new System.Timers.Timer(ConfigVerifyDelayMs) { AutoReset = false };
+                    timer.Elapsed += (s, args) =>
+                    {
+                        // Copied before writing, so verification compares against these bytes even if
+                        // the user edits again meanwhile.
+                        var expected = (hidDevice.ConfigSettings.Bytes?.Clone() as byte[]);
+                        var written = WriteToDevice(hidDevice);
+                        timer.Dispose();
+                        // Removed before verifying, so an entry seen by VerifyConfigSettings means a
+                        // newer edit. A newer timer's entry stays.
+                        lock (_debounceTimers)
+                        {
+                            if (_debounceTimers.TryGetValue(hidDevice, out var current) && current == timer)
+                            {
+                                _debounceTimers.Remove(hidDevice);
+                            }
+                        }
+                        if (written)
+                        {
+                            VerifyConfigSettings(hidDevice, expected);
+                        }
+                    };
+
+                    _debounceTimers[hidDevice] = timer;
+                    timer.Start();
+                }
             }
         }
 
@@ -611,9 +622,12 @@ namespace TalvaZo.Renvenex.Hid
                 System.Threading.Thread.Sleep(ConfigVerifyDelayMs);
                 // Skips when a newer edit is pending or the bytes changed since this write. A
                 // newer edit brings its own write and check.
-                if (_debounceTimers.ContainsKey(device) || !StructuralComparisons.StructuralEqualityComparer.Equals(device.ConfigSettings.Bytes, expected))
+                lock (_debounceTimers)
                 {
-                    return;
+                    if (_debounceTimers.ContainsKey(device) || !StructuralComparisons.StructuralEqualityComparer.Equals(device.ConfigSettings.Bytes, expected))
+                    {
+                        return;
+                    }
                 }
 
                 // Re-reads every report under ReadLock. This also refreshes ConfigSettings and the

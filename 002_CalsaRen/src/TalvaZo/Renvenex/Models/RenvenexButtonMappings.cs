@@ -59,6 +59,7 @@ namespace TalvaZo.Renvenex.Models
                     _bytes = value;
                     this.IsDirty = false;
                     NotifyPropertyChanged();
+                    NotifyPropertyChanged(nameof(IsDirty));
                 }
             }
         }

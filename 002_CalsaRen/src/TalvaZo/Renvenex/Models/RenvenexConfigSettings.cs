@@ -228,6 +228,21 @@ namespace TalvaZo.Renvenex.Models
                     NotifyPropertyChanged(nameof(ButtonLedStartupBrightness));
                     NotifyPropertyChanged(nameof(TelemetryLedBrightness));
                     NotifyPropertyChanged(nameof(StartupLedTheme));
+                    NotifyPropertyChanged(nameof(EncoderPulseWidth));
+                    NotifyPropertyChanged(nameof(ClutchLeftLinearityMode));
+                    NotifyPropertyChanged(nameof(ClutchRightLinearityMode));
+                    NotifyPropertyChanged(nameof(ClutchLeftLinearitySetting));
+                    NotifyPropertyChanged(nameof(ClutchRightLinearitySetting));
+                    NotifyPropertyChanged(nameof(ClutchLeftCustomCurve));
+                    NotifyPropertyChanged(nameof(ClutchRightCustomCurve));
+                    NotifyPropertyChanged(nameof(ClutchLeftCalibrationMax));
+                    NotifyPropertyChanged(nameof(ClutchRightCalibrationMax));
+                    NotifyPropertyChanged(nameof(ClutchLeftCalibrationMin));
+                    NotifyPropertyChanged(nameof(ClutchRightCalibrationMin));
+                    NotifyPropertyChanged(nameof(ClutchLeftDeadzoneHigh));
+                    NotifyPropertyChanged(nameof(ClutchLeftDeadzoneLow));
+                    NotifyPropertyChanged(nameof(ClutchRightDeadzoneHigh));
+                    NotifyPropertyChanged(nameof(ClutchRightDeadzoneLow));
                 }
             }
         }

@@ -46,7 +46,7 @@ namespace TalvaZo.Renvenex.Models
         public static (int DecreaseInputId, int IncreaseInputId)? GetEncoderInputs(RenvenexRotarySwitchModifierMode mode) => mode switch
         {
             RenvenexRotarySwitchModifierMode.Shift_Encoder_1 => (12, 13),
-            RenvenexRotarySwitchModifierMode.Shift_Encoder_2 => (15, 14),
+            RenvenexRotarySwitchModifierMode.Shift_Encoder_2 => (14, 15),
             RenvenexRotarySwitchModifierMode.Shift_Encoder_3 => (16, 17),
             RenvenexRotarySwitchModifierMode.Shift_Encoder_4 => (18, 19),
             _ => null,
