@@ -15,6 +15,9 @@ namespace DalriNor
 {
     public class CubeProgrammerDeviceManager
     {
+        private const int STM32_DFU_USB_VID = 0x0483;
+        private const int STM32_DFU_USB_PID = 0xdf11;
+
         private CubeProgrammerApi _cubeProgrammer;
         private StreamWriter _progressWriter;
 
@@ -33,9 +36,6 @@ namespace DalriNor
         public string GetDevices()
         {
             string responseJson = "{}";
-
-            const int STM32_DFU_USB_VID = 0x0483;
-            const int STM32_DFU_USB_PID = 0xdf11;
 
             IEnumerable<DfuDeviceInfo> dfuDeviceList = _cubeProgrammer.GetDfuDeviceList(STM32_DFU_USB_PID, STM32_DFU_USB_VID); 
 
@@ -69,7 +69,7 @@ namespace DalriNor
             _progressWriter = progressWriter;
 
             Console.WriteLine("UpdateFirmware started");
-            if (!_cubeProgrammer.GetDfuDeviceList(0xdf11, 0x0483).Where(d => string.Equals(d.UsbIndex, usbIndex, StringComparison.OrdinalIgnoreCase)).ToList().Any())
+            if (!_cubeProgrammer.GetDfuDeviceList(STM32_DFU_USB_PID, STM32_DFU_USB_VID).Where(d => string.Equals(d.UsbIndex, usbIndex, StringComparison.OrdinalIgnoreCase)).Any())
             {
                 _progressWriter = null;
                 return JsonConvert.SerializeObject(new { message = "Device not found", success = false });
@@ -83,8 +83,8 @@ namespace DalriNor
             }
 
             var verify = true;
-            var startAdress = (uint)0;
-            if (_cubeProgrammer.DownloadFile(filePath, "0x08000000", startAdress, (verify ? (uint)1 : (uint)0), "") != CubeProgrammerError.CubeprogrammerNoError)
+            uint skipErase = 0;
+            if (_cubeProgrammer.DownloadFile(filePath, "0x08000000", skipErase, (verify ? 1u : 0u), "") != CubeProgrammerError.CubeprogrammerNoError)
             {
                 _cubeProgrammer.Disconnect();
                 _progressWriter = null;

@@ -25,7 +25,7 @@ namespace DalriNor
                         pipe.WaitForConnection();
 
                         using (var reader = new StreamReader(pipe))
-                        using (var writer = new System.IO.StreamWriter(pipe) { AutoFlush = true })
+                        using (var writer = new StreamWriter(pipe) { AutoFlush = true })
                         {
                             string ReceivedText;
                             while ((ReceivedText = reader.ReadLine()) != null)
@@ -38,12 +38,12 @@ namespace DalriNor
                                 }
                                 else if (ReceivedText.StartsWith("UpdateFirmware"))
                                 {
-                                    string[] args2 = ReceivedText.Split(new[] { '|' });
+                                    string[] commandParts = ReceivedText.Split(new[] { '|' });
 
-                                    if (args2.Length == 3) 
+                                    if (commandParts.Length == 3) 
                                     {
-                                        string usbIndex = args2[1];
-                                        string filePath = args2[2];
+                                        string usbIndex = commandParts[1];
+                                        string filePath = commandParts[2];
                                         string result = cubeProgrammerDeviceManager.UpdateFirmware(usbIndex, filePath, writer);
                                         Console.WriteLine("UpdateFirmware returned " + result);
                                         writer.WriteLine(JsonConvert.SerializeObject(new { type = "done", result = result }));
