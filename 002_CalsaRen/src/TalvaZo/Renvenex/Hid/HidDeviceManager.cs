@@ -25,7 +25,7 @@ namespace TalvaZo.Renvenex.Hid
         /// </summary>
         private readonly string vendorId;
         private readonly DeviceList deviceList;
-        private RenvenexHidDevice firstDevice;
+        private RenvenexHidDevice _activeDevice;
         private ObservableCollection<RenvenexHidDevice> _devices;
         private bool _initialized = false;
         private HidStream _stream;
@@ -63,19 +63,19 @@ namespace TalvaZo.Renvenex.Hid
 
         public RenvenexHidDevice ActiveDevice
         {
-            get => firstDevice;
+            get => _activeDevice;
             private set
             {
                 // Assigning the current device again is a no-op, so the handler is never
                 // subscribed twice.
-                if (value == firstDevice)
+                if (value == _activeDevice)
                 {
                     return;
                 }
 
-                if (firstDevice != null)
+                if (_activeDevice != null)
                 {
-                    firstDevice.PropertyChanged -= HidProperty_Changed;
+                    _activeDevice.PropertyChanged -= HidProperty_Changed;
                 }
 
                 // A cached stream belongs to the previous device and is closed before switching.
@@ -85,11 +85,11 @@ namespace TalvaZo.Renvenex.Hid
                     _stream = null;
                 }
 
-                firstDevice = value;
+                _activeDevice = value;
 
-                if (firstDevice != null)
+                if (_activeDevice != null)
                 {
-                    firstDevice.PropertyChanged += HidProperty_Changed;
+                    _activeDevice.PropertyChanged += HidProperty_Changed;
                 }
 
                 NotifyPropertyChanged(nameof(ActiveDevice));
@@ -222,14 +222,13 @@ namespace TalvaZo.Renvenex.Hid
         /// </summary>
         void UpdateDeviceInfoCore(RenvenexHidDevice device)
         {
-            const int AmountReadFeatureIds = HidConstants.AmountReadFeatureIds;
             // While the count is above zero, HidProperty_Changed ignores property changes raised
             // by applying read data. The finally keeps the count balanced even when reading
             // returns early or throws.
             _readFromDeviceDepth++;
             try
             {
-                for (var i = 1; i <= AmountReadFeatureIds; i++)
+                for (var i = 1; i <= HidConstants.AmountReadFeatureIds; i++)
             {
                 var info = ReadFromDevice(device);
                 // An empty result (device not found) or a report too short to hold an id ends all
@@ -239,7 +238,7 @@ namespace TalvaZo.Renvenex.Hid
                     return;
                 }
 
-                switch (info[1])
+                switch (info[HidConstants.FeatureIdByteArrayPosition])
                 {
                     case HidConstants.VersionInfoReadFeatureId:
                         var versionInfo = ParseVersionInfo(info);
@@ -252,7 +251,7 @@ namespace TalvaZo.Renvenex.Hid
                         // Stored with write id 4 in place of read id 2, so the same bytes can be
                         // sent back with SetFeature unchanged. This happens before the comparison
                         // because the bytes already held carry id 4.
-                        info[1] = HidConstants.ConfigSettingsWriteFeatureId;
+                        info[HidConstants.FeatureIdByteArrayPosition] = HidConstants.ConfigSettingsWriteFeatureId;
                         // Only decides whether to log. The bytes and snapshot are refreshed either
                         // way.
                         var changed = !StructuralComparisons.StructuralEqualityComparer.Equals(device.ConfigSettings.Bytes, info);
@@ -271,7 +270,7 @@ namespace TalvaZo.Renvenex.Hid
                         break;
                     default:
                         // Also reached by a failed read, whose zero-filled buffer has id 0.
-                        Current.Error($"[Renvenex] UpdateDeviceInfo - unknown featureId {info[1]} - {BitConverter.ToString(info)}");
+                        Current.Error($"[Renvenex] UpdateDeviceInfo - unknown featureId {info[HidConstants.FeatureIdByteArrayPosition]} - {BitConverter.ToString(info)}");
                         break;
                 }
             }
@@ -458,7 +457,7 @@ namespace TalvaZo.Renvenex.Hid
             var sb = new StringBuilder();
             for (int x = 2; x < versionInfo.Length; x++)
             {
-                if (versionInfo[x] != 0000)
+                if (versionInfo[x] != 0)
                 {
                     char toAppend = Convert.ToChar(versionInfo[x]);
                     if (toAppend < 128 || char.IsControl(toAppend))
@@ -472,25 +471,26 @@ namespace TalvaZo.Renvenex.Hid
                 }
             }
 
-            string firmwareVersion = sb.ToString();
+            string versionText = sb.ToString();
 
             var firmwareRegex = new Regex(firmwareExpression);
             var hardwareRegex = new Regex(hardwareExpression);
             var bootRegex = new Regex(bootloaderExpression);
-            var fWvS = firmwareRegex.Match(firmwareVersion).ToString();
+            var firmwareText = firmwareRegex.Match(versionText).ToString();
 
             // Without a parseable firmware version, every field falls back to 0.0 and the text to
             // null. A missing bootloader version alone only defaults that field. A match such as
             // ".5" fails Version.TryParse and takes this path.
-            if (!Version.TryParse(fWvS, out var firmware))
+            if (!Version.TryParse(firmwareText, out var firmware))
             {
-                Current.Warn($"[Renvenex] ParseVersionInfo - couldn't parse firmware from {firmwareVersion}");
+                Current.Warn($"[Renvenex] ParseVersionInfo - couldn't parse firmware from {versionText}");
                 return (new Version("0.0"), "0.0", new Version("0.0"), null);
             }
 
-            var hardware = hardwareRegex.Match(firmwareVersion).ToString();
-            Version.TryParse(bootRegex.Match(firmwareVersion).ToString(), out var boot);
-            return (firmware, hardware, boot ?? new Version("0.0"), fWvS);
+            var hardware = hardwareRegex.Match(versionText).ToString();
+            Version.TryParse(bootRegex.Match(versionText).ToString(), out var boot);
+            return (firmware, hardware, boot ?? new Version("0.0"), firmwareText);
+
 
         }
 

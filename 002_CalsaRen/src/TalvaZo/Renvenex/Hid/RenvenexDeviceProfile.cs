@@ -97,15 +97,15 @@ namespace TalvaZo.Renvenex.Hid
             // LEDs and no telemetry LEDs.
             switch (productId)
             {
-                case 4169:
+                case HidConstants.ArturaGt4ProductId:
                     return ArturaGt4;
-                case 4177:
+                case HidConstants.ArturaSportProductId:
                     return ArturaSport;
-                case 4179:
+                case HidConstants.ArturaProProductId:
                     return ArturaPro;
-                case 4180:
+                case HidConstants.ArturaUltimateProductId:
                     return ArturaUltimate;
-                case 4246:
+                case HidConstants.AuraGTProductId:
                     return AuraGt;
                 default:
                     return Unknown;
@@ -136,7 +136,8 @@ namespace TalvaZo.Renvenex.Hid
         private static readonly int[] JoystickEncoders = Range(20, 23).ToArray();
 
         // Rotary positions 30...53.
-        private static readonly int[] RotaryPositions = Range(30, 53).ToArray();
+        private static readonly int[] RotaryPositions = Range(RenvenexModifierInputs.FirstRotaryPositionInputId, RenvenexModifierInputs.LastRotaryPositionInputId).ToArray();
+
 
         private static readonly int[] JoystickDirections = Range(54, 63).ToArray();
 

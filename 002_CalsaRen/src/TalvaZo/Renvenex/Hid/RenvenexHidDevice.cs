@@ -77,7 +77,7 @@ namespace TalvaZo.Renvenex.Hid
                 var version = FirmwareNumber;
                 // Compares as decimals, so "2.13" is 2.13 and passes, and "2.09" is 2.09 and stays
                 // legacy. Unknown or unparsable text counts as legacy.
-                return version == null || version < new decimal(2.1);
+                return version == null || version < HidConstants.FirmwareWithoutLegacyButtonMapping;
             }
         }
 
@@ -87,7 +87,7 @@ namespace TalvaZo.Renvenex.Hid
             get
             {
                 var version = FirmwareNumber;
-                return version != null && version >= new decimal(2.1);
+                return version != null && version >= HidConstants.FirmwareWithCustomModifier;
             }
         }
 
@@ -101,7 +101,7 @@ namespace TalvaZo.Renvenex.Hid
                 var version = FirmwareNumber;
                 // Needs firmware 2.1 or higher and at least one button LED per side in the
                 // profile. Either alone is not enough.
-                return version != null && version >= new decimal(2.1) && Profile.ButtonLedsPerSide > 0;
+                return version != null && version >= HidConstants.FirmwareWithLedSettings && Profile.ButtonLedsPerSide > 0;
             }
         }
 
@@ -122,7 +122,7 @@ namespace TalvaZo.Renvenex.Hid
             }
 
             // The output id of each input is stored at offset inputId + 1.
-            for (var inputId = 1; inputId <= 63; inputId++)
+            for (var inputId = 1; inputId <= RenvenexModifierInputs.MaxInputId; inputId++)
             {
                 // Byte at inputId + 1 holds that input's output id. Input 1 is at offset 2 and
                 // input 63 at offset 64. A shorter map skips the inputs beyond its end instead of
@@ -258,10 +258,10 @@ namespace TalvaZo.Renvenex.Hid
             int inputId;
             // Outputs 0x50 to 0x7F are shifted outputs of a rotary switch modifier. They are
             // traced back through the modifier pair, not through the button map.
-            if (outputId >= 0x50 && outputId <= 0x7F)
+            if (outputId >= RenvenexModifierInputs.FirstShiftedIdLeft && outputId <= RenvenexModifierInputs.LastShiftedIdRight)
             {
                 // Shifted output of a rotary switch modifier: 0x50-0x67 left, 0x68-0x7F right, even = decrease.
-                var fromLeft = outputId <= 0x67;
+                var fromLeft = outputId <= RenvenexModifierInputs.LastShiftedIdLeft;
                 if (fromLeft != isLeft)
                 {
                     return Reject("This input is already used by the other rotary switch.");
@@ -271,7 +271,7 @@ namespace TalvaZo.Renvenex.Hid
                 {
                     return Reject("This input can't be detected right now. Please try another input.");
                 }
-                var first = fromLeft ? 0x50 : 0x68;
+                var first = fromLeft ? RenvenexModifierInputs.FirstShiftedIdLeft : RenvenexModifierInputs.FirstShiftedIdRight;
                 inputId = (outputId - first) % 2 == 0 ? modifier.Value.Item1 : modifier.Value.Item2;
             }
             else
@@ -361,8 +361,8 @@ namespace TalvaZo.Renvenex.Hid
             }
 
             // The other rotary switch pair is the out-of-the-box shift of the left rotary switch.
-            if (isLeft && decrease == 43
-                       && increase == 42
+            if (isLeft && decrease == RenvenexModifierInputs.RightRotaryEncoderCcw
+                       && increase == RenvenexModifierInputs.RightRotaryEncoderCw
                        && ConfigSettings.RotarySwitchRightMode == RenvenexRotarySwitchMode.Encoder)
             {
                 return RenvenexRotarySwitchModifierMode.Shift_Other_Rotary;
@@ -404,7 +404,7 @@ namespace TalvaZo.Renvenex.Hid
         public IList<(int, int)> GetChangedButtons()
         {
             var result = new List<(int, int)>();
-            for (var inputId = 1; inputId <= 63; inputId++)
+            for (var inputId = 1; inputId <= RenvenexModifierInputs.MaxInputId; inputId++)
             {
                 var outputId = GetOutputId(inputId);
                 // Unknown outputs (-1) are skipped, so an unread map gives an empty list, not 63
@@ -452,9 +452,9 @@ namespace TalvaZo.Renvenex.Hid
                 // Parses a copy, so the caller's array and the live ConfigSettings are never
                 // changed. Null defaults keep the bytes as they are.
                 var settings = new RenvenexConfigSettings((byte[])bytes.Clone(), null, null);
-                var en = CultureInfo.InvariantCulture;
+                var invariant = CultureInfo.InvariantCulture;
                 // One decimal place, e.g. 12.34 gives "12.3 %".
-                string Pct(double v) => v.ToString("0.0", en) + " %";
+                string Pct(double v) => v.ToString("0.0", invariant) + " %";
                 // Byte 0-255 to percent: 255 gives "100 %", 128 gives 50.2 rounded to "50 %".
                 string LedPct(int b) => b >= 0 ? Math.Round(b * 100d / 255d) + " %" : "-"; // -1 = not captured
 
@@ -746,23 +746,24 @@ namespace TalvaZo.Renvenex.Hid
             string wheel = "";
             switch (ProductId)
             {
-                case 0x1049:
-                    wheel = "gt4";
+                case HidConstants.ArturaGt4ProductId:
+                    wheel = HidConstants.WheelModelGt4;
                     break;
-                case 0x1051:
-                    wheel = "sport";
+                case HidConstants.ArturaSportProductId:
+                    wheel = HidConstants.WheelModelSport;
                     break;
-                case 0x1053:
-                    wheel = "pro";
+                case HidConstants.ArturaProProductId:
+                    wheel = HidConstants.WheelModelPro;
                     break;
-                case 0x1054:
-                    wheel = "ultimate";
+                case HidConstants.ArturaUltimateProductId:
+                    wheel = HidConstants.WheelModelUltimate;
                     break;
-                case 0x1096:
-                    wheel = "aura-gt";
+                case HidConstants.AuraGTProductId:
+                    wheel = HidConstants.WheelModelAuraGT;
                     break;
                 default:
-                    wheel = "gt4";
+                    wheel = HidConstants.WheelModelGt4;
+
                     break;
             }
             return wheel;

@@ -43,19 +43,19 @@ namespace TalvaZo.Renvenex.Models
 
             if (ownDefault == null || otherDefault == null)
             {
-                return (byte)0;
+                return 0;
             }
             else if (!IsBlockedByOtherDial(isLeft, ownDefault.Value))
             {
-                return (byte)(int)ownDefault.Value;
+                return (byte)ownDefault.Value;
             }
             else if (!IsBlockedByOtherDial(isLeft, otherDefault.Value))
             {
-                return (byte)(int)otherDefault.Value;
+                return (byte)otherDefault.Value;
             }
             else
             {
-                return (byte)0;
+                return 0;
             }
         }
 
@@ -78,16 +78,16 @@ namespace TalvaZo.Renvenex.Models
                 return true;
             }
 
-            (int, int)? otherInputs = RenvenexModifierInputs.GetEncoderInputs(candidate);
+            (int, int)? candidateInputs = RenvenexModifierInputs.GetEncoderInputs(candidate);
             // In Custom mode the candidate is blocked when either of its two encoder inputs equals
             // either custom input of the other dial. A candidate with no encoder inputs is never
             // blocked this way.
-            if (otherModifier == RenvenexRotarySwitchModifierMode.Custom && otherInputs != null)
+            if (otherModifier == RenvenexRotarySwitchModifierMode.Custom && candidateInputs != null)
             {
                 int otherDecrease = isLeft ? RotarySwitchRightCustomDecrease : RotarySwitchLeftCustomDecrease;
                 int otherIncrease = isLeft ? RotarySwitchRightCustomIncrease : RotarySwitchLeftCustomIncrease;
-                return otherInputs.Value.Item1 == otherDecrease || otherInputs.Value.Item1 == otherIncrease
-                    || otherInputs.Value.Item2 == otherDecrease || otherInputs.Value.Item2 == otherIncrease;
+                return candidateInputs.Value.Item1 == otherDecrease || candidateInputs.Value.Item1 == otherIncrease
+                    || candidateInputs.Value.Item2 == otherDecrease || candidateInputs.Value.Item2 == otherIncrease;
             }
 
             return false;
@@ -607,8 +607,7 @@ namespace TalvaZo.Renvenex.Models
                 // to 50.0.
                 double value = ((_bytes[i + 1] << 8) + _bytes[i]) / 655.35;
                 // clamp to 0-100 to avoid nonsense values and round to 1 decimal place
-                value = Round(ClampDouble(value, 0, 100.0), 1);
-                return value;
+                return Round(ClampDouble(value, 0, 100.0), 1);
             }
             set
             {
@@ -627,8 +626,7 @@ namespace TalvaZo.Renvenex.Models
             {
                 int i = (int)RenvenexConfigSettingsByteIndex.ClutchRight_SetMaxCalibrationAdc;
                 double value = ((_bytes[i + 1] << 8) + _bytes[i]) / 655.35;
-                value = Round(ClampDouble(value, 0, 100.0), 1);
-                return value;
+                return Round(ClampDouble(value, 0, 100.0), 1);
             }
             set
             {
@@ -647,8 +645,7 @@ namespace TalvaZo.Renvenex.Models
             {
                 int i = (int)RenvenexConfigSettingsByteIndex.ClutchLeft_SetMinCalibrationAdc;
                 double value = ((_bytes[i + 1] << 8) + _bytes[i]) / 655.35;
-                value = Round(ClampDouble(value, 0, 100.0), 1);
-                return value;
+                return Round(ClampDouble(value, 0, 100.0), 1);
             }
             set
             {
@@ -667,8 +664,7 @@ namespace TalvaZo.Renvenex.Models
             {
                 int i = (int)RenvenexConfigSettingsByteIndex.ClutchRight_SetMinCalibrationAdc;
                 double value = ((_bytes[i + 1] << 8) + _bytes[i]) / 655.35;
-                value = Round(ClampDouble(value, 0, 100.0), 1);
-                return value;
+                return Round(ClampDouble(value, 0, 100.0), 1);
             }
             set
             {
@@ -766,12 +762,13 @@ namespace TalvaZo.Renvenex.Models
             int convertedValue = Clamp((int)(value * scale), (int)min, (int)max);
             // Low byte first, then high byte: 500 is written as 0xF4, 0x01. Both bytes are
             // compared, so a change in either one counts.
-            byte newByte = (byte)convertedValue;
-            byte newByte2 = (byte)(convertedValue >> 8);
-            if (_bytes[byteIndex] != newByte || _bytes[byteIndex + 1] != newByte2)
+            byte lowByte = (byte)convertedValue;
+            byte highByte = (byte)(convertedValue >> 8);
+            if (_bytes[byteIndex] != lowByte || _bytes[byteIndex + 1] != highByte)
             {
-                _bytes[byteIndex] = newByte;
-                _bytes[byteIndex + 1] = newByte2;
+                _bytes[byteIndex] = lowByte;
+                _bytes[byteIndex + 1] = highByte;
+
                 return true;
             }
 

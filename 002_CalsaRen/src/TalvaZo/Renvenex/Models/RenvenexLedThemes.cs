@@ -55,7 +55,8 @@ namespace TalvaZo.Renvenex.Models
             int clamped = Math.Max(1, Math.Min(maxPercent, percent));
             int asByte = (int)Math.Round(clamped * MaxTelemetryBrightnessByte / (double)TelemetrySliderNormalMaximum);
             // The floor is byte 3: 1% gives 1.52, which rounds to 2 and is raised to 3.
-            return Math.Max(3,
+            return Math.Max(RenvenexConfigSettings.MinLedBrightnessByte,
+
                 Math.Min(DefaultButtonBrightness, asByte));
         }
 
@@ -78,7 +79,8 @@ namespace TalvaZo.Renvenex.Models
         {
             int master = Math.Max(0, Math.Min(DefaultButtonBrightness, masterByte));
             int percent = Math.Max(0, Math.Min(100, idlePercent));
-            return Math.Max(3,
+            return Math.Max(RenvenexConfigSettings.MinLedBrightnessByte,
+
                 (int)Math.Round(master * percent / 100.0));
         }
 
