@@ -67,7 +67,7 @@ namespace CalsaRen.Common.Comparers
             }
             else
             {
-                return ((IComparable)x).CompareTo(y);
+                return x.CompareTo(y);
             }
         }
     }

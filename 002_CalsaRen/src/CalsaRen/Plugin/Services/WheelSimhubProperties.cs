@@ -221,25 +221,26 @@ namespace CalsaRen.Plugin.Services
 
             // Reads the configured modifier directly, not GetEffectiveModifier as the mode label
             // does.
-            var effective = isLeft ? device.ConfigSettings.RotarySwitchLeftModifier : device.ConfigSettings.RotarySwitchRightModifier;
+            var modifier = isLeft ? device.ConfigSettings.RotarySwitchLeftModifier : device.ConfigSettings.RotarySwitchRightModifier;
 
-            if (effective != TalvaZo.Renvenex.Models.RenvenexRotarySwitchModifierMode.Custom)
+            if (modifier != TalvaZo.Renvenex.Models.RenvenexRotarySwitchModifierMode.Custom)
             {
                 return null;
             }
 
-            var bit = isLeft
+            var inputId = isLeft
                 ? (decrease ? device.ConfigSettings.RotarySwitchLeftCustomDecrease : device.ConfigSettings.RotarySwitchLeftCustomIncrease)
                 : (decrease ? device.ConfigSettings.RotarySwitchRightCustomDecrease : device.ConfigSettings.RotarySwitchRightCustomIncrease);
 
             // A negative slot means nothing is selected, and such a slot never reaches
             // GetInputName.
-            if (bit < 0)
+            if (inputId < 0)
             {
                 return null;
             }
 
-            return device.GetInputName(bit);
+            return device.GetInputName(inputId);
+
         }
 
         private string GetEnumDescription(System.Enum value)

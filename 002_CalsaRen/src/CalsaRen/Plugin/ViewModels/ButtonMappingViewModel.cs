@@ -56,14 +56,15 @@ namespace CalsaRen.Plugin.ViewModels
 
         private int ValidateValue(int input)
         {
-            if(input < 0)
+            if(input < RenvenexModifierInputs.MinInputId)
             {
-                return 0;
+                return RenvenexModifierInputs.MinInputId;
             }
-            if(input > 63)
+            if(input > RenvenexModifierInputs.MaxInputId)
             {
-                return 63;
+                return RenvenexModifierInputs.MaxInputId;
             }
+
             return input;
         }
     }

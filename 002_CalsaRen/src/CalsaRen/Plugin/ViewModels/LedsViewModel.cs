@@ -83,11 +83,11 @@ namespace CalsaRen.Plugin.ViewModels
             var settings = Settings;
             if (settings != null && SupportsWheelLedSettings)
             {
-                settings.ButtonLedBrightness = 255;
+                settings.ButtonLedBrightness = RenvenexLedThemes.DefaultButtonBrightness;
                 // This is set directly because WriteStartupTheme runs only from setters that see a
                 // change. If the theme and the startup flag already hold their defaults, nothing
                 // else would reset it.
-                settings.StartupLedTheme = 0;
+                settings.StartupLedTheme = RenvenexLedThemes.DefaultTheme;
             }
 
             // ResetProfile runs before WriteStartupBrightness because the startup byte depends on
@@ -109,7 +109,7 @@ namespace CalsaRen.Plugin.ViewModels
             // This is only written when the device supports LED settings and has telemetry LEDs,
             // the same condition that shows the control.
             if (settings != null && ShowTelemetryMaxBrightness)
-                settings.TelemetryLedBrightness = 152;
+                settings.TelemetryLedBrightness = RenvenexLedThemes.DefaultTelemetryBrightness;
 
             var defaults = new LedCustomization();
             TelemetryLedsShiftFlashBrightness = defaults.TelemetryLedsShiftFlashBrightness;
@@ -192,7 +192,7 @@ namespace CalsaRen.Plugin.ViewModels
             }
         }
 
-        private bool TelemetryAboveNormal => TelemetryBrightness > 100;
+        private bool TelemetryAboveNormal => TelemetryBrightness > RenvenexLedThemes.TelemetrySliderNormalMaximum;
 
         // Advanced is sticky for the session, like a toggle: crossing 100% on the
         // drag would otherwise swap the slider out mid-gesture and strand the thumb.
@@ -200,7 +200,7 @@ namespace CalsaRen.Plugin.ViewModels
 
         public int TelemetrySliderMaximum => IsTelemetryExtended
             ? RenvenexLedThemes.TelemetrySliderExtendedMaximum
-            : 100;
+            : RenvenexLedThemes.TelemetrySliderNormalMaximum;
 
         /// <summary>
         /// The link is hidden while the value is above 100, and ToggleTelemetryAdvanced also
@@ -242,7 +242,7 @@ namespace CalsaRen.Plugin.ViewModels
         /// and 1% both give 3 (1 × 2.55 rounds to 3), 50% gives 128 and 100% gives 255.
         /// </summary>
         private static int FromPercent(int percent) =>
-            Math.Max(3, (int)Math.Round(Math.Max(1, Math.Min(100, percent)) * 255.0 / 100.0));
+            Math.Max(RenvenexConfigSettings.MinLedBrightnessByte, (int)Math.Round(Math.Max(1, Math.Min(100, percent)) * 255.0 / 100.0));
 
         public int ButtonLedsGameNotRunningAnimation
         {
@@ -354,7 +354,7 @@ namespace CalsaRen.Plugin.ViewModels
             // With startup display off, theme 1 is written instead of the chosen theme.
             var theme = ButtonLedsShowThemeAtStartup
                 ? ButtonLedsGameNotRunningTheme
-                : 1;
+                : RenvenexLedThemes.LedsOffTheme;
             var settings = Settings;
 
             if (settings != null && SupportsWheelLedSettings && settings.StartupLedTheme != theme)
@@ -439,19 +439,19 @@ namespace CalsaRen.Plugin.ViewModels
         {
             if (!IsValidProfileTheme(Entity.ButtonLedsGameNotRunningTheme))
             {
-                Entity.ButtonLedsGameNotRunningTheme = 0;
+                Entity.ButtonLedsGameNotRunningTheme = RenvenexLedThemes.DefaultProfileTheme;
                 NotifyPropertyChanged(nameof(ButtonLedsGameNotRunningTheme));
             }
 
             if (!IsValidIdleAnimation(Entity.ButtonLedsGameNotRunningAnimation))
             {
-                Entity.ButtonLedsGameNotRunningAnimation = 1;
+                Entity.ButtonLedsGameNotRunningAnimation = RenvenexLedThemes.DefaultIdleAnimation;
                 NotifyPropertyChanged(nameof(ButtonLedsGameNotRunningAnimation));
             }
 
             if (!IsValidProfileTheme(Entity.ButtonLedsGameRunningTheme))
             {
-                Entity.ButtonLedsGameRunningTheme = 0;
+                Entity.ButtonLedsGameRunningTheme = RenvenexLedThemes.DefaultProfileTheme;
                 NotifyPropertyChanged(nameof(ButtonLedsGameRunningTheme));
             }
         }
@@ -463,8 +463,8 @@ namespace CalsaRen.Plugin.ViewModels
             {
                 var preview = RenvenexLedThemes.GetProfileColors(id, Profile.SimHubProfileLedsPerSide, Profile.ButtonLedsPerSide);
                 // A null preview still produces a listed option, with empty brush lists.
-                IReadOnlyList<Brush> left = preview?.Item1.Select(CreateBrush).ToList() ?? (IReadOnlyList<Brush>)new List<Brush>();
-                IReadOnlyList<Brush> right = preview?.Item2.Select(CreateBrush).ToList() ?? (IReadOnlyList<Brush>)new List<Brush>();
+                IReadOnlyList<Brush> left = preview?.Item1.Select(CreateBrush).ToList() ?? new List<Brush>();
+                IReadOnlyList<Brush> right = preview?.Item2.Select(CreateBrush).ToList() ?? new List<Brush>();
                 options.Add(new LedThemeOption(id, RenvenexLedThemes.GetProfileThemeName(id), left, right));
             }
 
@@ -475,8 +475,8 @@ namespace CalsaRen.Plugin.ViewModels
             for (var id = 0; id < RenvenexLedThemes.IdleAnimationCount; id++)
             {
                 var preview = RenvenexLedThemes.GetIdleAnimationPreview(id, Profile.SimHubProfileLedsPerSide, Profile.ButtonLedsPerSide);
-                IReadOnlyList<Brush> left = preview?.Item1.Select(CreateBrush).ToList() ?? (IReadOnlyList<Brush>)new List<Brush>();
-                IReadOnlyList<Brush> right = preview?.Item2.Select(CreateBrush).ToList() ?? (IReadOnlyList<Brush>)new List<Brush>();
+                IReadOnlyList<Brush> left = preview?.Item1.Select(CreateBrush).ToList() ?? new List<Brush>();
+                IReadOnlyList<Brush> right = preview?.Item2.Select(CreateBrush).ToList() ?? new List<Brush>();
                 animations.Add(new LedThemeOption(id, RenvenexLedThemes.GetIdleAnimationName(id), left, right));
             }
 
@@ -505,12 +505,13 @@ namespace CalsaRen.Plugin.ViewModels
 
         private void ResetProfile()
         {
-            ButtonLedsGameNotRunningTheme = 0;
-            ButtonLedsGameNotRunningAnimation = 1;
-            ButtonLedsGameNotRunningAnimationBrightness = 100;
-            ButtonLedsGameNotRunningBrightness = 30;
-            ButtonLedsGameRunningTheme = 0;
-            ButtonLedsGameRunningBrightness = 30;
+            ButtonLedsGameNotRunningTheme = RenvenexLedThemes.DefaultProfileTheme;
+            ButtonLedsGameNotRunningAnimation = RenvenexLedThemes.DefaultIdleAnimation;
+            ButtonLedsGameNotRunningAnimationBrightness = RenvenexLedThemes.DefaultIdleAnimationBrightness;
+            ButtonLedsGameNotRunningBrightness = RenvenexLedThemes.DefaultProfileBrightness;
+            ButtonLedsGameRunningTheme = RenvenexLedThemes.DefaultProfileTheme;
+            ButtonLedsGameRunningBrightness = RenvenexLedThemes.DefaultProfileBrightness;
+
         }
 
         private void OnHidDeviceServicePropertyChanged(object sender, PropertyChangedEventArgs e)

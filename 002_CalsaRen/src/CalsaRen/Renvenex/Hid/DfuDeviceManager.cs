@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
-using System.Reflection;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
@@ -32,7 +31,6 @@ namespace CalsaRen.Renvenex.Hid
         private string PathToFirmwareForWheel(string wheelName)
         {
             wheelName = wheelName.ToUpper();  //although, files are lowercase, don't distinguish on upper/lower cases since FAT doesn't and only 1 at a time allowed anyway
-            string pluginDll  = Assembly.GetAssembly(typeof(DfuDeviceManager)).Location;
             // Firmware is looked up in the user's Documents folder, under SimHub\CalsaRen.
             string userFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             string outputFolder = Path.Combine(userFolder, "SimHub", "CalsaRen");
