@@ -1,3 +1,4 @@
+using TalvaZo.Renvenex.Hid;
 using TalvaZo.Renvenex.Models;
 using Xunit;
 using Index = TalvaZo.Renvenex.Models.RenvenexButtonMappingsByteIndex;
@@ -13,8 +14,9 @@ namespace Program.Tests.Models
         internal static byte[] FactoryMap()
         {
             var bytes = new byte[65];
-            bytes[1] = 3;
-            for (int inputId = 1; inputId <= 63; inputId++)
+            bytes[1] = HidConstants.ButtonMappingsReadFeatureId;
+            for (int inputId = 1; inputId <= RenvenexModifierInputs.MaxInputId; inputId++)
+
             {
                 bytes[inputId + 1] = (byte)inputId;
             }

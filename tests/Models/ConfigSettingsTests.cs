@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using TalvaZo.Renvenex.Hid;
 using TalvaZo.Renvenex.Models;
 using Xunit;
 using Mode = TalvaZo.Renvenex.Models.RenvenexRotarySwitchModifierMode;
@@ -16,7 +17,8 @@ namespace Program.Tests.Models
         internal static byte[] Report(params (int Index, int Value)[] fields)
         {
             var bytes = new byte[54];
-            bytes[1] = 4;
+            bytes[1] = HidConstants.ConfigSettingsWriteFeatureId;
+
             foreach (var f in fields)
             {
                 bytes[f.Index] = (byte)f.Value;

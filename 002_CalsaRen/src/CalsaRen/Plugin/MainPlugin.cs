@@ -27,7 +27,7 @@ namespace CalsaRen.Plugin
     {
 
         private EventHandler<NotifyDataUpdatedEventArgs> _dataUpdated;
-        private MainPageViewModel? _mainPage;
+        private MainPageViewModel? _mainPageViewModel;
         public PluginManager PluginManager { get; set; }
         public DataPluginDemoSettings Settings;
 
@@ -37,9 +37,9 @@ namespace CalsaRen.Plugin
         /// </summary>
         public void DataUpdate(PluginManager pluginManager, ref GameData data)
         {
-            if (_mainPage != null)
+            if (_mainPageViewModel != null)
             {
-                _mainPage.DataUpdate(pluginManager, ref data);
+                _mainPageViewModel.DataUpdate(pluginManager, ref data);
             }
 
             try
@@ -59,18 +59,18 @@ namespace CalsaRen.Plugin
         {
             // Settings are saved before the view model is disposed and cleared.
             this.SaveCommonSettings<DataPluginDemoSettings>("GeneralSettings", Settings);
-            if (_mainPage != null)
+            if (_mainPageViewModel != null)
             {
-                _mainPage.Dispose();
-                _mainPage = null;
+                _mainPageViewModel.Dispose();
+                _mainPageViewModel = null;
             }
         }
 
         public void Init(PluginManager pluginManager)
         {
-            if (_mainPage == null)
+            if (_mainPageViewModel == null)
             {
-                _mainPage = new MainPageViewModel(this);
+                _mainPageViewModel = new MainPageViewModel(this);
             }
 
             // The factory supplies defaults when no "GeneralSettings" have been saved yet.
@@ -174,7 +174,7 @@ namespace CalsaRen.Plugin
         {
             // A new control is created each time the page is shown, all sharing one view model.
             // DataContext is null before Init has run.
-            return new MainPage() { DataContext = _mainPage };
+            return new MainPage() { DataContext = _mainPageViewModel };
         }
         
     }

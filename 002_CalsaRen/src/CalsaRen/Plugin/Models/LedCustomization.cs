@@ -1,3 +1,5 @@
+using TalvaZo.Renvenex.Models;
+
 namespace CalsaRen.Plugin.Models
 {
     /// <summary>
@@ -13,15 +15,16 @@ namespace CalsaRen.Plugin.Models
         /// These defaults apply to new instances. Themes start at 0 and steady brightness at 30,
         /// while shift-flash, warning and animation brightness start at 100.
         /// </summary>
-        public int ButtonLedsGameNotRunningBrightness { get; set; } = 30;
+        public int ButtonLedsGameNotRunningBrightness { get; set; } = RenvenexLedThemes.DefaultProfileBrightness;
 
         public bool ButtonLedsShowThemeAtStartup { get; set; } = true;
 
-        public int ButtonLedsGameNotRunningAnimation { get; set; } = 1;
+        public int ButtonLedsGameNotRunningAnimation { get; set; } = RenvenexLedThemes.DefaultIdleAnimation;
 
-        public int ButtonLedsGameNotRunningAnimationBrightness { get; set; } = 100;
+        public int ButtonLedsGameNotRunningAnimationBrightness { get; set; } = RenvenexLedThemes.DefaultIdleAnimationBrightness;
 
-        public int ButtonLedsGameRunningBrightness { get; set; } = 30;
+        public int ButtonLedsGameRunningBrightness { get; set; } = RenvenexLedThemes.DefaultProfileBrightness;
+
 
         public int TelemetryLedsShiftFlashBrightness { get; set; } = 100;
 

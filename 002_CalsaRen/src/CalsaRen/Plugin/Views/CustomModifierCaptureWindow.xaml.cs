@@ -64,7 +64,8 @@ namespace CalsaRen.Plugin.Views
             if (IsAssigned || !_hid.HasActiveDevice)
                 return;
             // Output ids 64 through 79 are ignored without any hint.
-            if (outputId > 63 && outputId < 80)
+            if (outputId > RenvenexModifierInputs.MaxInputId && outputId < RenvenexModifierInputs.FirstShiftedIdLeft)
+
                 return;
 
             var captured = _hid.ActiveDevice.ResolveCapturedInput(outputId, _isLeft, -1);

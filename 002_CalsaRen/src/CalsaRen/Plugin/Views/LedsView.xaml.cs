@@ -5,6 +5,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using CalsaRen.Plugin.ViewModels;
 using SimHub.Plugins.UI;
+using TalvaZo.Renvenex.Models;
 
 namespace CalsaRen.Plugin.Views
 {
@@ -53,7 +54,8 @@ namespace CalsaRen.Plugin.Views
                 return;
             var extended = (DataContext as LedsViewModel)?.IsTelemetryExtended == true;
             // A single tick at 100 is shown only in extended mode and hidden otherwise.
-            slider.Ticks = new DoubleCollection { 100 };
+            slider.Ticks = new DoubleCollection { RenvenexLedThemes.TelemetrySliderNormalMaximum };
+
             slider.TickPlacement = extended ? TickPlacement.TopLeft : TickPlacement.None;
         }
 

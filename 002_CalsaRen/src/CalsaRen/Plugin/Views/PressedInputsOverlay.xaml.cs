@@ -273,7 +273,7 @@ namespace CalsaRen.Plugin.Views
             Lines.Children.Insert(0, line);
         }
 
-        private void StartFade(Border line, int outputId)
+        private void StartFade(Border line, int key)
         {
             // The fade runs from 1 to 0 and starts only after HoldTime.
             var fade = new DoubleAnimation(1, 0, new Duration(FadeTime));
@@ -281,7 +281,7 @@ namespace CalsaRen.Plugin.Views
             fade.Completed += (s, e) =>
             {
                 // Only remove if this line wasn't retired (or repurposed) while fading.
-                if (_linesById.TryGetValue(outputId, out var current) && ReferenceEquals(current, line)
+                if (_linesById.TryGetValue(key, out var current) && ReferenceEquals(current, line)
                     && line.Opacity <= 0.01)
                 {
                     RemoveLine(line);
@@ -423,13 +423,14 @@ namespace CalsaRen.Plugin.Views
             rotarySide = -1;
             // Ranges: 80 and up are shown by number without a lookup, 64–79 are ignored, 0–63 are
             // looked up on the device.
-            if (outputId >= 80)
+            if (outputId >= TalvaZo.Renvenex.Models.RenvenexModifierInputs.FirstShiftedIdLeft)
             {
                 return string.Format("Modified · #{0}", outputId);
             }
-            if (outputId > 63)
+            if (outputId > TalvaZo.Renvenex.Models.RenvenexModifierInputs.MaxInputId)
             {
                 return null;
+
             }
             var device = Hid?.ActiveDevice;
             var inputIndexes = device?.FindInputsForOutputId(outputId);
