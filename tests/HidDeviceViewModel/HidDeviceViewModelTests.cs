@@ -31,7 +31,6 @@ namespace Program.Tests.HidDeviceViewModelTests
             var bytes = new byte[65];
             bytes[1] = HidConstants.ButtonMappingsReadFeatureId;
             for (var input = 1; input <= RenvenexModifierInputs.MaxInputId; input++)
-
             {
                 bytes[input + 1] = (byte)input;
             }

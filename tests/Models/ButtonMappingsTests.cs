@@ -16,7 +16,6 @@ namespace Program.Tests.Models
             var bytes = new byte[65];
             bytes[1] = HidConstants.ButtonMappingsReadFeatureId;
             for (int inputId = 1; inputId <= RenvenexModifierInputs.MaxInputId; inputId++)
-
             {
                 bytes[inputId + 1] = (byte)inputId;
             }

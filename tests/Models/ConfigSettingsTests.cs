@@ -18,7 +18,6 @@ namespace Program.Tests.Models
         {
             var bytes = new byte[54];
             bytes[1] = HidConstants.ConfigSettingsWriteFeatureId;
-
             foreach (var f in fields)
             {
                 bytes[f.Index] = (byte)f.Value;

@@ -25,7 +25,6 @@ namespace CalsaRen.Plugin.Models
 
         public int ButtonLedsGameRunningBrightness { get; set; } = RenvenexLedThemes.DefaultProfileBrightness;
 
-
         public int TelemetryLedsShiftFlashBrightness { get; set; } = 100;
 
         public int TelemetryLedsRevBrightness { get; set; } = 30;

@@ -240,7 +240,6 @@ namespace CalsaRen.Plugin.Services
             }
 
             return device.GetInputName(inputId);
-
         }
 
         private string GetEnumDescription(System.Enum value)

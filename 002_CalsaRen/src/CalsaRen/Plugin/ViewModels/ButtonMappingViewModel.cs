@@ -64,7 +64,6 @@ namespace CalsaRen.Plugin.ViewModels
             {
                 return RenvenexModifierInputs.MaxInputId;
             }
-
             return input;
         }
     }

@@ -511,7 +511,6 @@ namespace CalsaRen.Plugin.ViewModels
             ButtonLedsGameNotRunningBrightness = RenvenexLedThemes.DefaultProfileBrightness;
             ButtonLedsGameRunningTheme = RenvenexLedThemes.DefaultProfileTheme;
             ButtonLedsGameRunningBrightness = RenvenexLedThemes.DefaultProfileBrightness;
-
         }
 
         private void OnHidDeviceServicePropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -65,7 +65,6 @@ namespace CalsaRen.Plugin.Views
                 return;
             // Output ids 64 through 79 are ignored without any hint.
             if (outputId > RenvenexModifierInputs.MaxInputId && outputId < RenvenexModifierInputs.FirstShiftedIdLeft)
-
                 return;
 
             var captured = _hid.ActiveDevice.ResolveCapturedInput(outputId, _isLeft, -1);

@@ -55,7 +55,6 @@ namespace CalsaRen.Plugin.Views
             var extended = (DataContext as LedsViewModel)?.IsTelemetryExtended == true;
             // A single tick at 100 is shown only in extended mode and hidden otherwise.
             slider.Ticks = new DoubleCollection { RenvenexLedThemes.TelemetrySliderNormalMaximum };
-
             slider.TickPlacement = extended ? TickPlacement.TopLeft : TickPlacement.None;
         }
 

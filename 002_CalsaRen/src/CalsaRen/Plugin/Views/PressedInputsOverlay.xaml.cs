@@ -430,7 +430,6 @@ namespace CalsaRen.Plugin.Views
             if (outputId > TalvaZo.Renvenex.Models.RenvenexModifierInputs.MaxInputId)
             {
                 return null;
-
             }
             var device = Hid?.ActiveDevice;
             var inputIndexes = device?.FindInputsForOutputId(outputId);

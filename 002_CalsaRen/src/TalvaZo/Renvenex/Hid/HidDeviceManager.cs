@@ -491,7 +491,6 @@ namespace TalvaZo.Renvenex.Hid
             Version.TryParse(bootRegex.Match(versionText).ToString(), out var boot);
             return (firmware, hardware, boot ?? new Version("0.0"), firmwareText);
 
-
         }
 
         /// <summary>

@@ -138,7 +138,6 @@ namespace TalvaZo.Renvenex.Hid
         // Rotary positions 30...53.
         private static readonly int[] RotaryPositions = Range(RenvenexModifierInputs.FirstRotaryPositionInputId, RenvenexModifierInputs.LastRotaryPositionInputId).ToArray();
 
-
         private static readonly int[] JoystickDirections = Range(54, 63).ToArray();
 
         private static readonly RenvenexRotarySwitchModifierMode[] EncoderModes =

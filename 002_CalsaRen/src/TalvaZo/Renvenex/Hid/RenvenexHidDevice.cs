@@ -763,7 +763,6 @@ namespace TalvaZo.Renvenex.Hid
                     break;
                 default:
                     wheel = HidConstants.WheelModelGt4;
-
                     break;
             }
             return wheel;

@@ -768,7 +768,6 @@ namespace TalvaZo.Renvenex.Models
             {
                 _bytes[byteIndex] = lowByte;
                 _bytes[byteIndex + 1] = highByte;
-
                 return true;
             }
 

@@ -56,7 +56,6 @@ namespace TalvaZo.Renvenex.Models
             int asByte = (int)Math.Round(clamped * MaxTelemetryBrightnessByte / (double)TelemetrySliderNormalMaximum);
             // The floor is byte 3: 1% gives 1.52, which rounds to 2 and is raised to 3.
             return Math.Max(RenvenexConfigSettings.MinLedBrightnessByte,
-
                 Math.Min(DefaultButtonBrightness, asByte));
         }
 
@@ -80,7 +79,6 @@ namespace TalvaZo.Renvenex.Models
             int master = Math.Max(0, Math.Min(DefaultButtonBrightness, masterByte));
             int percent = Math.Max(0, Math.Min(100, idlePercent));
             return Math.Max(RenvenexConfigSettings.MinLedBrightnessByte,
-
                 (int)Math.Round(master * percent / 100.0));
         }
 

@@ -74,8 +74,7 @@ namespace TalvaZo.Renvenex.Models
         }
 
         /// <summary>Decrease and increase output IDs of the shifted button pair (3 and 9, 4 and 10).</summary>
-        public static (int DecreaseOutputId, int IncreaseOutputId)?
- GetButtonPairOutputIds(RenvenexRotarySwitchModifierMode mode) => mode switch
+        public static (int DecreaseOutputId, int IncreaseOutputId)? GetButtonPairOutputIds(RenvenexRotarySwitchModifierMode mode) => mode switch
         {
             RenvenexRotarySwitchModifierMode.Shift_Button_Pair_1 => (3, 9),
             RenvenexRotarySwitchModifierMode.Shift_Button_Pair_2 => (4, 10),
